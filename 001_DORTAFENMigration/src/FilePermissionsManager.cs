@@ -1,0 +1,59 @@
+using DORTAFEN.DBLayer;
+using System;
+using System.IO;
+using System.Security.AccessControl;
+using System.Security.Principal;
+
+namespace DORTAFEN.Migration
+{
+    public class FilePermissionsManager
+    {
+        /// <summary>
+        /// Permission to Full Access
+        /// http://stackoverflow.com/questions/1410127/c-sharp-test-if-user-has-write-access-to-a-folder
+        /// http://www.codeproject.com/Articles/19425/ACL-Access-Control-List-Management-Using-C
+        /// </summary>
+        public static void GrantAccessToFolder(string folder, MigrationStatusDetails status)
+        {
+            try
+            {
+                bool folderExists = Directory.Exists(folder);
+                if (!folderExists)
+                {
+                    Directory.CreateDirectory(folder);
+                }
+
+                DirectoryInfo dInfo = new DirectoryInfo(folder);
+                DirectorySecurity dSecurity = dInfo.GetAccessControl();
+                dSecurity.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), FileSystemRights.FullControl, InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit, PropagationFlags.NoPropagateInherit, AccessControlType.Allow));
+                dInfo.SetAccessControl(dSecurity);
+            }
+            catch (Exception ex)
+            {
+                status.SetStatus(Status.Fail, ex, "Failed to Grant Access to Database Folder : " + folder);
+            }
+        }
+
+        internal static void GrantAccessToFileIfExists(string file, MigrationStatusDetails status)
+        {
+            try
+            {
+                bool fileExists = File.Exists(file);
+                if (!fileExists)
+                {
+                    return;
+                }
+
+                FileInfo dInfo = new FileInfo(file);
+                System.Security.AccessControl.FileSecurity dSecurity = dInfo.GetAccessControl();
+                dSecurity.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), FileSystemRights.FullControl, AccessControlType.Allow));
+                dInfo.SetAccessControl(dSecurity);
+            }
+            catch (Exception ex)
+            {
+                status.SetStatus(Status.Fail, ex, "Failed to Grant Access to File : " + file);
+            }
+        }
+
+    }
+}
