@@ -68,7 +68,7 @@ namespace DORTAFEN.Migration
                 }
                 // The message includes the full connection string, which carries the database file
                 // path.
-                status.SetStatus(Status.Failed, ex, "Failed to Insert database : " + connectionString);
+                status.SetStatus(Status.Fail, ex, "Failed to Insert database : " + connectionString);
             }
             finally
             {

@@ -46,5 +46,15 @@ namespace DORTAFEN.Migration.Properties {
                 resourceCulture = value;
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The material databases of MELVINO V7.0 were found on this computer.
+        ///Do you want to migrate their materials to MELVINO V8.0 now?.
+        /// </summary>
+        internal static string MigrationToolText {
+            get {
+                return ResourceManager.GetString("MigrationToolText", resourceCulture);
+            }
+        }
     }
 }
