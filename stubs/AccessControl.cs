@@ -2,8 +2,8 @@
 // GetAccessControl. It is compiled into the builds for systems other than Windows only, where it stands in
 // for DirectoryInfo and FileInfo in this project's own code with the members that the project calls.
 // GetAccessControl hands back an empty security object; SetAccessControl makes the file or folder readable
-// and writable by all users (a folder searchable too) where its rules allow Everyone (the World SID) full
-// control.
+// and writable by all users (a folder searchable too) where its rules allow the Users group (the Builtin
+// Users SID) to modify it.
 using System.Runtime.InteropServices;
 using System.Security.AccessControl;
 using System.Security.Principal;
@@ -48,11 +48,11 @@ namespace System.IO
 
         public void SetAccessControl(TSecurity security)
         {
-            SecurityIdentifier everyone = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
+            SecurityIdentifier users = new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null);
             foreach (FileSystemAccessRule rule in security.GetAccessRules(true, true, typeof(SecurityIdentifier)))
             {
-                if (rule.AccessControlType == AccessControlType.Allow && everyone.Equals(rule.IdentityReference)
-                    && (rule.FileSystemRights & FileSystemRights.FullControl) == FileSystemRights.FullControl)
+                if (rule.AccessControlType == AccessControlType.Allow && users.Equals(rule.IdentityReference)
+                    && (rule.FileSystemRights & FileSystemRights.Modify) == FileSystemRights.Modify)
                 {
                     if (NativeMethods.chmod(this.path.Replace('\\', '/'), this.mode) != 0)
                     {

@@ -4,9 +4,11 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SQLite;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Resources;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -102,6 +104,43 @@ namespace DORTAFEN.Tests
             Assert.Equal((long)Status.Success, Execute(SQLiteMM, "select Status from MigrationStatus"));
             Assert.Empty(Directory.GetFiles(Folder, "*.accdb"));
             Assert.True(File.Exists(Path.Combine(Folder, "migration.txt")));
+        }
+
+        [Fact]
+        public void Migrate_CommaDecimalCulture_WritesNumbers()
+        {
+            MakeDatabase(AccessMM, Rows);
+            MakeDatabase(SQLiteMM, string.Empty);
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+
+            try
+            {
+                MigrationStatusDetails status = new MigrationStatusDetails();
+                Assert.True(new SQLiteDatabaseWriter(SQLiteMM, status).WriteDatabase(new OledbDatabaseReader(AccessMM, status).ReadDatabase()));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+
+            Assert.Equal(7.85, Execute(SQLiteMM, "select MaterialDensity from MaterialMaster where MaterialId = 1"));
+        }
+
+        [Fact]
+        public void CopyAndEmpty_EmptiesEveryTableOrDeletesTheCopy()
+        {
+            string defaults = Path.Combine(Folder, "defaults.db");
+            MakeDatabase(defaults, "INSERT INTO MachineMaster VALUES (1, 'Plasma', 1);");
+            MigrationStatusDetails status = new MigrationStatusDetails();
+
+            Assert.True(new SQLiteDatabaseHelper().CopyAndEmptyDatabase(defaults, SQLiteMM, status));
+            Assert.Equal(0L, Execute(SQLiteMM, "select count(*) from MachineMaster"));
+
+            File.WriteAllText(defaults, "not a database");
+            Assert.False(new SQLiteDatabaseHelper().CopyAndEmptyDatabase(defaults, SQLiteMM, status));
+            Assert.Equal(Status.Fail, status.Status);
+            Assert.False(File.Exists(SQLiteMM));
         }
 
         [Fact]

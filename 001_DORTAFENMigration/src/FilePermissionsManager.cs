@@ -9,7 +9,7 @@ namespace DORTAFEN.Migration
     public class FilePermissionsManager
     {
         /// <summary>
-        /// Permission to Full Access
+        /// Permission to Modify Access for the Users group
         /// http://stackoverflow.com/questions/1410127/c-sharp-test-if-user-has-write-access-to-a-folder
         /// http://www.codeproject.com/Articles/19425/ACL-Access-Control-List-Management-Using-C
         /// </summary>
@@ -25,7 +25,7 @@ namespace DORTAFEN.Migration
 
                 DirectoryInfo dInfo = new DirectoryInfo(folder);
                 DirectorySecurity dSecurity = dInfo.GetAccessControl();
-                dSecurity.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), FileSystemRights.FullControl, InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit, PropagationFlags.NoPropagateInherit, AccessControlType.Allow));
+                dSecurity.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null), FileSystemRights.Modify, InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit, PropagationFlags.NoPropagateInherit, AccessControlType.Allow));
                 dInfo.SetAccessControl(dSecurity);
             }
             catch (Exception ex)
@@ -46,7 +46,7 @@ namespace DORTAFEN.Migration
 
                 FileInfo dInfo = new FileInfo(file);
                 System.Security.AccessControl.FileSecurity dSecurity = dInfo.GetAccessControl();
-                dSecurity.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), FileSystemRights.FullControl, AccessControlType.Allow));
+                dSecurity.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null), FileSystemRights.Modify, AccessControlType.Allow));
                 dInfo.SetAccessControl(dSecurity);
             }
             catch (Exception ex)

@@ -73,6 +73,7 @@ namespace DORTAFEN.Migration
             catch (Exception ex)
             {
                 info.SetStatus(DBLayer.Status.Fail, ex, "Failed to update Migration Status : " + fileName);
+                return false;
             }
             finally
             {
@@ -111,7 +112,7 @@ namespace DORTAFEN.Migration
                         SQLiteCommand command = commandList[index];
                         command.Connection = connection;
                         command.Transaction = transaction;
-                        if (command.ExecuteNonQuery() < 1)
+                        if (command.ExecuteNonQuery() < 0)
                         {
                             transaction.Rollback();
                             transRollback = true;
@@ -129,7 +130,8 @@ namespace DORTAFEN.Migration
             }
             catch (Exception ex)
             {
-                transaction.Rollback();
+                transaction?.Dispose();
+                transRollback = true;
                 info.SetStatus(DBLayer.Status.Fail, ex, "Failed to delete database : " + fileName);
             }
             finally
@@ -138,7 +140,7 @@ namespace DORTAFEN.Migration
                 CloseConnection(ref connection);
             }
 
-            return true;
+            return !transRollback;
         }
 
         public static void DisposeCommands(ref List<SQLiteCommand> commands)

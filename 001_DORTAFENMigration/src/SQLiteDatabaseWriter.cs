@@ -288,8 +288,8 @@ namespace DORTAFEN.Migration
         /// <summary>
         /// Null, DBNull and empty text all become DBNull so the column gets SQL NULL. Any other
         /// value is passed as a string, for example 2.5 becomes "2.5", and SQLite column affinity
-        /// then decides how it is stored. Formatting uses the current culture, so decimal
-        /// separators follow the machine's locale.
+        /// then decides how it is stored. Formatting uses the invariant culture, so the decimal
+        /// separator is always a point.
         /// </summary>
         private object GetValue(object value)
         {
@@ -297,7 +297,7 @@ namespace DORTAFEN.Migration
             {
                 return DBNull.Value;
             }
-            return Convert.ToString(value);
+            return Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -317,14 +317,13 @@ namespace DORTAFEN.Migration
         }
 
         /// <summary>
-        /// Uses || so the transaction is only disposed when there was no connection to close. When
-        /// the connection was closed, the transaction reference is left set until the next call.
+        /// Uses | so both the connection and the transaction are released on every call.
         /// The forced collections and wait for finalizers let SQLite release its hold on the
         /// database file after Dispose.
         /// </summary>
         private void CloseConnection()
         {
-            if (CloseConnection(ref connection) || CloseTransaction(ref transaction))
+            if (CloseConnection(ref connection) | CloseTransaction(ref transaction))
             {
                 GC.Collect();
                 GC.WaitForPendingFinalizers();

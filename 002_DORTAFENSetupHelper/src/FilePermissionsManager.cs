@@ -22,7 +22,7 @@ namespace DORTAFEN.SetupHelper
 
                 DirectorySecurity directorySecurity = directoryInfo.GetAccessControl();
 
-                directorySecurity.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), FileSystemRights.FullControl, InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit, PropagationFlags.NoPropagateInherit, AccessControlType.Allow));
+                directorySecurity.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null), FileSystemRights.Modify, InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit, PropagationFlags.NoPropagateInherit, AccessControlType.Allow));
 
                 directoryInfo.SetAccessControl(directorySecurity);
 
@@ -45,7 +45,7 @@ namespace DORTAFEN.SetupHelper
 
                 FileSecurity fileSecurity = fileInfo.GetAccessControl();
 
-                fileSecurity.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), FileSystemRights.FullControl, AccessControlType.Allow));
+                fileSecurity.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null), FileSystemRights.Modify, AccessControlType.Allow));
 
                 fileInfo.SetAccessControl(fileSecurity);
             }
@@ -79,7 +79,7 @@ namespace DORTAFEN.SetupHelper
 
                 try
                 {
-                    //Grant full access and delete
+                    //Grant the users modify access and delete
                     GrantAccessToFileIfExists(file);
 
                     File.Delete(file);
