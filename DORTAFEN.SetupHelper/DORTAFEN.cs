@@ -59,7 +59,7 @@ namespace DORTAFEN.SetupHelper
 
         public override void Commit(IDictionary savedState)
         {
-            var hklm = Registry.ClassesRoot;
+            var classesRoot = Registry.ClassesRoot;
 
             try
             {
@@ -69,30 +69,30 @@ namespace DORTAFEN.SetupHelper
 
                     string databaseFolder = Path.Combine(commonProgData, "Database");
 
-                    string accessFileFENNENEX = Path.Combine(databaseFolder, "AJANCNC.accdb");
+                    string accessFileMM = Path.Combine(databaseFolder, "AJANCNC.accdb");
 
-                    string accessFileMetric = Path.Combine(databaseFolder, "AJANCNCInch.accdb");
+                    string accessFileInch = Path.Combine(databaseFolder, "AJANCNCInch.accdb");
 
-                    string sqliteFileFENNENEX = Path.Combine(databaseFolder, "AJANCNC.db");
+                    string sqliteFileMM = Path.Combine(databaseFolder, "AJANCNC.db");
 
-                    string sqliteFileMetric = Path.Combine(databaseFolder, "AJANCNCInch.db");
+                    string sqliteFileInch = Path.Combine(databaseFolder, "AJANCNCInch.db");
 
                     FilePermissionsManager.GrantAccessToFolder(databaseFolder);
 
-                    FilePermissionsManager.GrantAccessToFileIfExists(accessFileFENNENEX);
+                    FilePermissionsManager.GrantAccessToFileIfExists(accessFileMM);
 
-                    FilePermissionsManager.GrantAccessToFileIfExists(accessFileMetric);
+                    FilePermissionsManager.GrantAccessToFileIfExists(accessFileInch);
 
-                    FilePermissionsManager.GrantAccessToFileIfExists(sqliteFileFENNENEX);
+                    FilePermissionsManager.GrantAccessToFileIfExists(sqliteFileMM);
 
-                    FilePermissionsManager.GrantAccessToFileIfExists(sqliteFileMetric);
+                    FilePermissionsManager.GrantAccessToFileIfExists(sqliteFileInch);
                 }
             }
             catch (Exception ex) { LogError(ex); }
 
             try
             {
-                RegistryKey key = hklm.OpenSubKey(".dxf", RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.FullControl);
+                RegistryKey key = classesRoot.OpenSubKey(".dxf", RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.FullControl);
                 key.SetValue("", "DXF.doc");
                 key.Close();
             }
@@ -100,7 +100,7 @@ namespace DORTAFEN.SetupHelper
 
             try
             {
-                RegistryKey key = hklm.OpenSubKey(".cca", RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.FullControl);
+                RegistryKey key = classesRoot.OpenSubKey(".cca", RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.FullControl);
                 key.SetValue("", "CCA.doc");
                 key.Close();
             }
