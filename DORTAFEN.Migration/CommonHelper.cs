@@ -5,11 +5,11 @@ namespace DORTAFEN.Migration
     public class CommonHelper
     {
 
-        public static string GetCommand(string enmTablename, out string sortByColumn)
+        public static string GetCommand(string tableName, out string sortByColumn)
         {
             string statement = string.Empty;
             sortByColumn = string.Empty;
-            switch (enmTablename)
+            switch (tableName)
             {
                 case "MachineMaster":
                     sortByColumn = "[machineid]";

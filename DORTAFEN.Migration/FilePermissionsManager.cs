@@ -44,10 +44,10 @@ namespace DORTAFEN.Migration
                     return;
                 }
 
-                FileInfo dInfo = new FileInfo(file);
-                System.Security.AccessControl.FileSecurity dSecurity = dInfo.GetAccessControl();
-                dSecurity.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null), FileSystemRights.Modify, AccessControlType.Allow));
-                dInfo.SetAccessControl(dSecurity);
+                FileInfo fileInfo = new FileInfo(file);
+                FileSecurity fileSecurity = fileInfo.GetAccessControl();
+                fileSecurity.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null), FileSystemRights.Modify, AccessControlType.Allow));
+                fileInfo.SetAccessControl(fileSecurity);
             }
             catch (Exception ex)
             {

@@ -257,8 +257,8 @@ namespace DORTAFEN.Migration
                 return status;
             }
 
-            DatabaseVerifier verified = new DatabaseVerifier();
-            if (!verified.Verify(mmDataList, new SQLiteDatabaseReader(sqliteMMPath, status).ReadDatabase()))
+            DatabaseVerifier verifier = new DatabaseVerifier();
+            if (!verifier.Verify(mmDataList, new SQLiteDatabaseReader(sqliteMMPath, status).ReadDatabase()))
             {
                 status.SetStatus(Status.Fail, new Exception("Fail to verify mm database"), "Verification failed for " + sqliteMMPath);
                 MigrationStatusDetails s = CopyDefaultDB();
@@ -278,7 +278,7 @@ namespace DORTAFEN.Migration
                 return status;
             }
 
-            if (!verified.Verify(inchDataList, new SQLiteDatabaseReader(sqliteInchPath, status).ReadDatabase()))
+            if (!verifier.Verify(inchDataList, new SQLiteDatabaseReader(sqliteInchPath, status).ReadDatabase()))
             {
                 status.SetStatus(Status.Fail, new Exception("Fail to verify inch database"), "Verification failed for " + sqliteInchPath);
                 MigrationStatusDetails s = CopyDefaultDB();

@@ -82,12 +82,12 @@ namespace DORTAFEN.Migration
 
         #region Private Methods
 
-        private bool InsertTable(List<DataTable> tables, TableName enmName, Func<DataTable, bool> action)
+        private bool InsertTable(List<DataTable> tables, TableName tableName, Func<DataTable, bool> action)
         {
             // The lookup matches the DataTable name against the enum member's text exactly, so
             // renaming a TableName member also changes which DataTable is found. If several tables
             // share a name, the first one wins.
-            var table = tables.Find(t => t.TableName == enmName.ToString());
+            var table = tables.Find(t => t.TableName == tableName.ToString());
             if (table != null)
             {
                 // A table that is present but has no rows still fails: ExecuteQuery returns 1 only
