@@ -17,8 +17,7 @@ namespace DORTAFEN.Migration
         {
             try
             {
-                bool folderExists = Directory.Exists(folder);
-                if (!folderExists)
+                if (!Directory.Exists(folder))
                 {
                     Directory.CreateDirectory(folder);
                 }
@@ -38,8 +37,7 @@ namespace DORTAFEN.Migration
         {
             try
             {
-                bool fileExists = File.Exists(file);
-                if (!fileExists)
+                if (!File.Exists(file))
                 {
                     return;
                 }

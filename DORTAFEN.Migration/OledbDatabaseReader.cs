@@ -75,7 +75,7 @@ namespace DORTAFEN.Migration
 
             OleDbCommand cmd = new OleDbCommand();
             cmd.Connection = connection;
-            cmd.CommandText = commandText; ;
+            cmd.CommandText = commandText;
             cmd.CommandType = CommandType.Text;
 
             DataSet dataSet = new DataSet();

@@ -71,7 +71,7 @@ namespace DORTAFEN.Migration
             using (var cmd = new SQLiteCommand())
             {
                 cmd.Connection = connection;
-                cmd.CommandText = commandText; ;
+                cmd.CommandText = commandText;
                 cmd.CommandType = CommandType.Text;
 
                 DataSet dataSet = new DataSet();
