@@ -28,16 +28,16 @@ namespace DORTAFEN.SetupHelper
         {
             try
             {
-                string commonProgData = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "AJANCAM V9.0\\DataBase\\");
-                if (!string.IsNullOrEmpty(commonProgData))
+                string databaseFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "AJANCAM V9.0\\DataBase\\");
+                if (!string.IsNullOrEmpty(databaseFolder))
                 {
-                    string AJANCNC_Library_accdb = Path.Combine(commonProgData, "AJANCNC.accdb");
+                    string AJANCNC_Library_accdb = Path.Combine(databaseFolder, "AJANCNC.accdb");
 
-                    string AJANCNCInch_Library_accdb = Path.Combine(commonProgData, "AJANCNCInch.accdb");
+                    string AJANCNCInch_Library_accdb = Path.Combine(databaseFolder, "AJANCNCInch.accdb");
 
-                    string AJANCNC_Migrated_Library_accdb = Path.Combine(commonProgData, "AJANCNC_Migrated.accdb");
+                    string AJANCNC_Migrated_Library_accdb = Path.Combine(databaseFolder, "AJANCNC_Migrated.accdb");
 
-                    string AJANCNCInch_Migrated_Library_accdb = Path.Combine(commonProgData, "AJANCNCInch_Migrated.accdb");
+                    string AJANCNCInch_Migrated_Library_accdb = Path.Combine(databaseFolder, "AJANCNCInch_Migrated.accdb");
 
                     List<string> files = new List<string>();
                     files.Add(AJANCNC_Library_accdb);
