@@ -18,7 +18,7 @@ namespace DORTAFEN.Tests
         [Fact]
         public void Commit_GrantsTheDatabaseFolderAndSetsTheFileTypes()
         {
-            string commonProgData = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            string commonProgData = Path.Combine(Path.GetTempPath(), "Setup " + Guid.NewGuid());
             string database = Path.Combine(commonProgData, "Database");
             Directory.CreateDirectory(database);
             File.WriteAllText(Path.Combine(database, "AJANCNC.db"), string.Empty);
